@@ -1,0 +1,10 @@
+namespace Polymod
+{
+    /// <summary>
+    /// Raises a change notification for one property name.
+    /// </summary>
+    internal interface INotify
+    {
+        void NotifyChanged(string propertyName);
+    }
+}
