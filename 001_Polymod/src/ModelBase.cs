@@ -7,6 +7,8 @@ namespace Polymod
         private IModelFactory _factory;
         private InvokerRegistry _registry;
         private T _value;
+        private IDictionary<string, object> _modelState;
+        private readonly object _synclock = new object();
 
         #region IModel<T> Members
 
@@ -31,6 +33,7 @@ namespace Polymod
 
             // The cast throws InvalidCastException when value is not a T.
             _value = (T)value;
+            _modelState = state;
         }
 
         public object Get(string name)
@@ -53,6 +56,16 @@ namespace Polymod
         public T GetValue()
         {
             return _value;
+        }
+
+        public IDictionary<string, object> ModelState
+        {
+            get { return _modelState; }
+        }
+
+        public object Synclock
+        {
+            get { return _synclock; }
         }
         #endregion
     }

@@ -25,8 +25,8 @@ namespace Polymod
             _builder = builder;
             AssemblyName name = new AssemblyName("ModelsAssembly");
             // The assembly is Run-only and lives in memory for the life of the factory.
-            _asmBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Run);
-            _moduleBuilder = _asmBuilder.DefineDynamicModule(name.Name, false);
+            _asmBuilder = AssemblyBuilder.DefineDynamicAssembly(name, AssemblyBuilderAccess.Run);
+            _moduleBuilder = _asmBuilder.DefineDynamicModule(name.Name);
         }
 
         

@@ -13,6 +13,7 @@ namespace Polymod
     public class ObservableCollectionModel<T>
         : ObservableCollection<IModel<T>>
         , IModelCollection<T>
+        , INotify
 
         where T:class
     {
@@ -170,6 +171,13 @@ namespace Polymod
 
             // Compares by reference with ==, so an equal but separate instance is not found.
             return AsModels.Any(m => m.GetValue() == item);
+        }
+
+        public bool Remove(T item)
+        {
+            // Removing the item's model removes the item from the wrapped value too.
+            var model = AsModels.FirstOrDefault(m => m.GetValue() == item);
+            return model != null && base.Remove(model);
         }
 
         public ICollection<IModel<T>> AsModels

@@ -39,5 +39,15 @@ namespace Polymod.Language
         {
             throw new NotImplementedException();
         }
+
+        public void WhenChanged(string name, Action<IModel<T>> action)
+        {
+            _builder.SetInvoker(typeof(T), name, new OnSetInvoker(_builder.GetInvoker(typeof(T), name), action));
+        }
+
+        public void CreateProperty<R>(string name)
+        {
+            _builder.SetInvoker(typeof(T), name, new NewPropertyInvoker(name, typeof(R)));
+        }
     }
 }

@@ -265,5 +265,10 @@ namespace Polymod.TemplateBuilders
         {
             SetInvoker(modelType, name, invoker);
         }
+
+        IInvoker IRegisterInvoker.GetInvoker(Type modelType, string name)
+        {
+            return _invokers.GetOrNew(modelType).GetInvoker(name);
+        }
     }
 }
