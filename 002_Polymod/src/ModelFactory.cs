@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 
@@ -83,16 +84,19 @@ namespace Polymod
         }
 
         /// <summary>
-        /// Any class except string qualifies. Value types and interfaces are rejected.
+        /// Any class except string qualifies. Value types and interfaces are rejected, and so is a
+        /// collection of value types or strings, which stays as it is.
         /// </summary>
         public virtual bool IsModelCandidate(Type type)
         {
             if (type == null)
                 throw new ArgumentNullException("type");
 
+            var items = type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
             return
                 type.IsClass
-                && type != typeof(string);
+                && type != typeof(string)
+                && (items == null || !items.GetGenericArguments()[0].IsValueType && items.GetGenericArguments()[0] != typeof(string));
         }
 
         public IModelTemplateBuilder TemplateBuilder

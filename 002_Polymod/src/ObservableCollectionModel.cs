@@ -187,11 +187,10 @@ namespace Polymod
 
         public void CopyTo(T[] array, int arrayIndex)
         {
-            // Index i is used for both source and destination, so the first arrayIndex items are
-            // skipped, not shifted. Copying stops at whichever runs out first, Count or
+            // Item i goes to arrayIndex + i. Copying stops at whichever runs out first, Count or
             // array.Length.
-            for (int i = arrayIndex; i < this.Count && i < array.Length; ++i)
-                array[i] = this[i].GetValue();
+            for (int i = 0; i < this.Count && arrayIndex + i < array.Length; ++i)
+                array[arrayIndex + i] = this[i].GetValue();
         }
 
         public bool IsReadOnly

@@ -55,6 +55,16 @@ namespace Polymod
             _action = action;
         }
 
+        /// <summary>
+        /// The same callbacks around the member's own invoker, for callbacks declared before the
+        /// member had one.
+        /// </summary>
+        public IInvoker Wrap(IInvoker member)
+        {
+            var inner = _inner as OnSetInvoker;
+            return new OnSetInvoker(inner != null ? inner.Wrap(member) : member, _action);
+        }
+
         public IInvoker Clone()
         {
             // The inner invoker is cloned, while the callback delegate is shared between the

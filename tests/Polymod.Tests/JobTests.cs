@@ -80,6 +80,7 @@ public class JobTests
     {
         var builder = new FormulaModelTemplateBuilder();
         builder.For<Person>().CreateFormula("Upper", x => x.Name.ToUpper());
+        builder.For<Person>().CreateProperty<int>("Score");
         var person = Person.Create();
         var model = new ModelFactory(builder).GetModel(person);
         var properties = TypeDescriptor.GetProperties(model);
@@ -88,6 +89,8 @@ public class JobTests
         model.GetType().GetProperty("Age").SetValue(model, 5);
         Assert.Equal("Bob", person.Name);
         Assert.Equal(5, person.Age);
+        properties["Score"].SetValue(model, 2);
+        Assert.Equal(2, model.Get("Score"));
         Assert.Equal("BOB", properties["Upper"].GetValue(model));
         Assert.True(properties["Upper"].IsReadOnly);
         Assert.Same(person.Address, ((IModel)properties["Address"].GetValue(model)).GetValue());
@@ -205,7 +208,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job8_ChangeCallbackDeclaredBeforeTheFirstModel()
+    public void Job8_ChangeCallbacks()
     {
         var builder = new FormulaModelTemplateBuilder();
         var seen = new List<object>();
@@ -213,13 +216,12 @@ public class JobTests
         builder.For<Person>().WhenChanged("Name", m => seen.Add(m));
         var factory = new ModelFactory(builder);
         var model = factory.GetModel(Person.Create());
+        builder.For<Person>().WhenChanged("Age", m => seen.Add(m.GetValue().Age));
 
         model.Set("Name", "Bob");
-        factory.GetModel(Person.Create()).Set("Name", "Cid");
-        model.Set("Age", 1);
+        factory.GetModel(Person.Create()).Set("Age", 9);
 
-        Assert.Equal(new object[] { "Bob", model, "Cid" }, seen.GetRange(0, 3));
-        Assert.Equal(4, seen.Count);
+        Assert.Equal(new object[] { "Bob", model, 9 }, seen);
         Assert.Throws<KeyNotFoundException>(() => builder.For<Person>().WhenChanged("Missing", m => { }));
     }
 
@@ -237,5 +239,28 @@ public class JobTests
         Assert.Null(errors["Name"]);
         model.Set("Age", 4);
         Assert.Null(errors["Age"]);
+    }
+
+    [Fact]
+    public void Factory_RefusesNonCandidatesAndASecondFactory()
+    {
+        var builder = new ModelTreeTemplateBuilder();
+        var factory = new ModelFactory(builder);
+        factory.GetModel(Person.Create());
+
+        Assert.Throws<ArgumentNullException>(() => factory.GetModel<Person>(null));
+        Assert.Throws<InvalidOperationException>(() => factory.GetModel(new List<int>()));
+        Assert.Throws<InvalidOperationException>(() => new ModelFactory(builder).GetModel(Person.Create()));
+    }
+
+    [Fact]
+    public void Tree_NestedModelFollowsASetOfItsMember()
+    {
+        var model = new ModelFactory(new ModelTreeTemplateBuilder()).GetModel(Person.Create());
+        var address = new Address();
+
+        model.Get(x => x.Address);
+        model.Set(x => x.Address, address);
+        Assert.Same(address, model.Get(x => x.Address).GetValue());
     }
 }

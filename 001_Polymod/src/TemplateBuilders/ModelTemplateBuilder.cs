@@ -43,7 +43,7 @@ namespace Polymod.TemplateBuilders
                 var invoker = CreateInvoker(propertyInfo);
 
                 // Register Invoker
-                SetInvoker(parameters.ModelType, invoker.Name, invoker);
+                SetInvoker(parameters.ModelType, invoker.Name, WithCallbacks(parameters.ModelType, invoker));
             }
 
             foreach (FieldInfo fieldInfo in parameters.ModelType.GetFields())
@@ -51,7 +51,7 @@ namespace Polymod.TemplateBuilders
                 var invoker = CreateInvoker(fieldInfo);
 
                 // Register Invoker
-                SetInvoker(parameters.ModelType, invoker.Name, invoker);
+                SetInvoker(parameters.ModelType, invoker.Name, WithCallbacks(parameters.ModelType, invoker));
             }
 
             // Create getter and setter
@@ -90,8 +90,8 @@ namespace Polymod.TemplateBuilders
             var elementType = modelType.GetGenericArguments()[0];
             var factoryType = typeof(ObservableCollectionModel<>).MakeGenericType(elementType);
             // Only Count is registered here; the collection type is used directly instead of an
-            // emitted subclass.
-            SetInvoker(parameters.ModelType, "Count", CreateInvoker(factoryType.GetProperty("Count")));
+            // emitted subclass. The invoker is handed the wrapped collection, so Count is read there.
+            SetInvoker(parameters.ModelType, "Count", ExpressionHelper.CreateInvoker(typeof(ICollection<>).MakeGenericType(elementType).GetProperty("Count")));
             return factoryType;
         }
 
@@ -125,7 +125,7 @@ namespace Polymod.TemplateBuilders
             // The getter passes its own property name to IModel.Get, so the name must match the
             // registry key.
             getterIl.Emit(OpCodes.Ldstr, name);
-            getterIl.Emit(OpCodes.Call, typeof(IModel).GetMethod("Get"));
+            getterIl.Emit(OpCodes.Callvirt, typeof(IModel).GetMethod("Get"));
             // Unbox_Any unboxes value types and casts reference types, so a value that does not
             // fit returnType throws at run time.
             getterIl.Emit(OpCodes.Unbox_Any, returnType);
@@ -144,7 +144,7 @@ namespace Polymod.TemplateBuilders
                 setterIl.Emit(OpCodes.Ldarg_1);
                 // Value types are boxed because IModel.Set takes an object.
                 setterIl.Emit(OpCodes.Box, returnType);
-                setterIl.Emit(OpCodes.Call, typeof(IModel).GetMethod("Set"));
+                setterIl.Emit(OpCodes.Callvirt, typeof(IModel).GetMethod("Set"));
                 setterIl.Emit(OpCodes.Nop);
                 setterIl.Emit(OpCodes.Ret);
 
@@ -268,7 +268,19 @@ namespace Polymod.TemplateBuilders
 
         IInvoker IRegisterInvoker.GetInvoker(Type modelType, string name)
         {
-            return _invokers.GetOrNew(modelType).GetInvoker(name);
+            InvokerRegistry registry = _invokers.GetOrNew(modelType);
+            // Before the template is built a member has no invoker yet: there is none to wrap, and
+            // BuildModelType puts the member's own invoker inside what is registered meanwhile.
+            if (!registry.GetInvokerNames().Contains(name) && (modelType.GetProperty(name) != null || modelType.GetField(name) != null))
+                return null;
+            return registry.GetInvoker(name);
+        }
+
+        private IInvoker WithCallbacks(Type modelType, IInvoker invoker)
+        {
+            InvokerRegistry registry = _invokers.GetOrNew(modelType);
+            var callback = registry.GetInvokerNames().Contains(invoker.Name) ? registry.GetInvoker(invoker.Name) as OnSetInvoker : null;
+            return callback == null ? invoker : callback.Wrap(invoker);
         }
     }
 }
