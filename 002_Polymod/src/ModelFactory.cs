@@ -92,11 +92,16 @@ namespace Polymod
             if (type == null)
                 throw new ArgumentNullException("type");
 
-            var items = type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
             return
                 type.IsClass
                 && type != typeof(string)
-                && (items == null || !items.GetGenericArguments()[0].IsValueType && items.GetGenericArguments()[0] != typeof(string));
+                && !IsCollectionOfValues(type);
+        }
+
+        private static bool IsCollectionOfValues(Type type)
+        {
+            var items = type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+            return items != null && (items.GetGenericArguments()[0].IsValueType || items.GetGenericArguments()[0] == typeof(string));
         }
 
         public IModelTemplateBuilder TemplateBuilder
