@@ -25,6 +25,12 @@ namespace Polymod
             // Children are visited first so the parameter or inner member has built its prefix
             // before this member name is appended.
             Expression expr = base.VisitMember(node);
+            // A static member or a captured local is not reached from a parameter, so its path
+            // starts afresh.
+            if (node.Expression == null || node.Expression is ConstantExpression)
+            {
+                _current.Clear();
+            }
             if (_current.Length > 0)
             {
                 _current.Append(".");
@@ -42,7 +48,8 @@ namespace Polymod
             // A nested formula call counts as one named dependency and is not descended into.
             if (FormulaVisitor.IsFormula(node,out formula,out conType))
             {
-                String path = _current.ToString();
+                // Evaluate reads the formula on the model itself, so its path starts afresh.
+                String path = conType == FormulaConversionType.Evaluate ? "" : _current.ToString();
                 if (!string.IsNullOrEmpty(path))
                 {
                     path += ".";
@@ -51,6 +58,8 @@ namespace Polymod
                 _affectedProperties.Add(path);
                 return node;
             }
+            // The call's result starts a fresh path, not one continued from an earlier member.
+            _current.Clear();
             return base.VisitMethodCall(node);
         }
 

@@ -221,17 +221,16 @@ namespace Polymod
         public static Value GetOrCreate<Key, Value>(this IDictionary<Key, Value> dictionary, Key key, Func<Value> valueIfNotExist,Object synclock)
         {
             Value value;
-            // First lookup runs outside the lock so existing keys are read without locking; this
-            // relies on readers tolerating a concurrent Add.
-            if (!dictionary.TryGetValue(key, out value))
+            // Given a synclock, every lookup runs under it, since a read concurrent with Add is
+            // unsafe; without one the lookup takes no lock.
+            if (synclock != null || !dictionary.TryGetValue(key, out value))
             {
                 if (synclock != null)
                 {
                     lock (synclock)
                     {
-                        // Checked again inside the lock because another thread may have added the
-                        // key after the first lookup; without it Add would throw on a duplicate
-                        // key.
+                        // Checked inside the lock because another thread may have added the key;
+                        // without it Add would throw on a duplicate key.
                         if (!dictionary.TryGetValue(key, out value))
                         {
                             value = valueIfNotExist();

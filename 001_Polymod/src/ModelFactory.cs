@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -14,7 +15,7 @@ namespace Polymod
         private AssemblyBuilder _asmBuilder;
         private ModuleBuilder _moduleBuilder;
 
-        private readonly Dictionary<Type, IModelTemplate> _modelTemplates = new Dictionary<Type, IModelTemplate>();
+        private readonly ConcurrentDictionary<Type, IModelTemplate> _modelTemplates = new ConcurrentDictionary<Type, IModelTemplate>();
         private readonly Object _syncLock = new object();
         /// <summary>
         /// Constructor
@@ -56,7 +57,8 @@ namespace Polymod
             }
             IModelTemplate template;
             // Templates are cached per runtime type of the value, not per the static T, so
-            // subclasses each get their own template.
+            // subclasses each get their own template. The cache is a concurrent dictionary, so this
+            // read is safe while another thread adds a template under the lock.
             if (!_modelTemplates.TryGetValue(value.GetType(), out template))
             {
                 lock (_syncLock)

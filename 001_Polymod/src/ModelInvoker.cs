@@ -22,6 +22,7 @@ namespace Polymod
         /// invoker sets it back to true.
         /// </summary>
         private volatile bool _needsRead = true;
+        private readonly object _syncLock = new object();
 
         public ModelInvoker(IInvoker innerInvoker, IModelFactory modelFactory)
         {
@@ -36,30 +37,33 @@ namespace Polymod
 
 	    public object GetValue(IModel target)
 	    {
-            if (_needsRead)
+            lock (_syncLock)
             {
-                // Cleared before the read, so a value changed on the wrapped object by other means
-                // stays cached until the next SetValue.
-                _needsRead = false;
+                if (_needsRead)
+                {
+                    object value = _innerInvoker.GetValue(target);
+                    if (value == null)
+                    {
+                        _cachedValue = null;
+                    }
+                    else if (_modelFactory.IsModelCandidate(value.GetType()))
+                    {
+                        // The parent info carries the target and this member's name, which the child
+                        // uses to report "Name.Child" changes upward.
+                        _cachedValue = _modelFactory.GetModel(new ParentModelInfo(target, Name), value);
+                    }
+                    else
+                    {
+                        _cachedValue = value;
+                    }
 
-                object value = _innerInvoker.GetValue(target);
-                if (value == null)
-                {
-                    _cachedValue = null;
+                    // Cleared only once the value is cached, so a read that throws is retried. A value
+                    // changed on the wrapped object by other means stays cached until the next SetValue.
+                    _needsRead = false;
                 }
-                else if (_modelFactory.IsModelCandidate(value.GetType()))
-                {
-                    // The parent info carries the target and this member's name, which the child
-                    // uses to report "Name.Child" changes upward.
-                    _cachedValue = _modelFactory.GetModel(new ParentModelInfo(target, Name), value);
-                }
-                else
-                {
-                    _cachedValue = value;
-                }
+
+                return _cachedValue;
             }
-
-            return _cachedValue;
 	    }
 
 	    public void SetValue(IModel target, object value)
@@ -67,8 +71,9 @@ namespace Polymod
             _innerInvoker.SetValue(target, value);
 
             // Forces the next GetValue to re-read and re-wrap rather than return the model built
-            // from the old value.
-            _needsRead = true;
+            // from the old value; taken under the lock so that a read in progress cannot clear it.
+            lock (_syncLock)
+                _needsRead = true;
 	    }
 
 	    public Type ReturnType
@@ -76,7 +81,10 @@ namespace Polymod
             get 
             {
                 // Model candidates are exposed as IModel so the emitted property type matches what
-                // GetValue returns.
+                // GetValue returns. A member declared as object or as an interface may hold either a
+                // model or a plain value, so it is exposed as object.
+                if (_innerInvoker.ReturnType == typeof(object) || _innerInvoker.ReturnType.IsInterface)
+                    return typeof(object);
                 if (_modelFactory.IsModelCandidate(_innerInvoker.ReturnType))
                     return typeof(IModel);
                 else

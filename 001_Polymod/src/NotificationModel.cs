@@ -41,12 +41,12 @@ namespace Polymod
             if (handler != null)
             {
                 handler(this, new System.ComponentModel.PropertyChangedEventArgs(property));
-                // Only runs when handlers are attached; affected names recurse, so a dependency
-                // cycle would overflow the stack.
-                foreach (var affectedProperty in _notifications.GetOrEmpty(property))
-                {
-                    OnPropertyChanged(affectedProperty);
-                }
+            }
+            // Runs with or without handlers, so a listening parent hears affected names too;
+            // affected names recurse, so a dependency cycle would overflow the stack.
+            foreach (var affectedProperty in _notifications.GetOrEmpty(property))
+            {
+                OnPropertyChanged(affectedProperty);
             }
 
             // Runs even without local handlers, so the parent hears "Member.Property" for every

@@ -217,8 +217,9 @@ namespace Polymod
             {
                 throw new ArgumentNullException("item");
             }
-            // Compares by reference, so an equal but different instance is not found.
-            return AsModels.Any((m) => (Object)m.GetValue() == (Object)item);
+            // Compares references by reference, so an equal but different instance is not found;
+            // value types, boxed apart on each side, are compared by value.
+            return AsModels.Any((m) => typeof(T).IsValueType ? Object.Equals(m.GetValue(), item) : (Object)m.GetValue() == (Object)item);
         }
         /// <summary>
         /// Get this collection as collection of models

@@ -27,6 +27,10 @@ namespace Polymod
             // The base call visits the inner expression first. That sets _current from the
             // parameter, so the path is built outer to inner.
             Expression result = base.VisitMember(node);
+            // A static member or a captured local is not reached from a parameter, so its path
+            // starts afresh.
+            if (node.Expression == null || node.Expression is ConstantExpression)
+                _current.Clear();
             if (_current.Length > 0)
                 _current.Append(".");
 
@@ -43,13 +47,16 @@ namespace Polymod
             // visited further.
             if (FormulaVisitor.IsFormula(node, out affectedFormula, out conversionType))
             {
-                string currentName = _current.ToString();
+                // Evaluate reads the formula on the model itself, so its path starts afresh.
+                string currentName = conversionType == FormulaConversionType.Evaluate ? "" : _current.ToString();
                 if (!string.IsNullOrEmpty(currentName))
                     currentName += ".";
                 currentName += affectedFormula.Name;
                 _affectedProperties.Add(currentName);
                 return node;
             }
+            // The call's result starts a fresh path, not one continued from an earlier member.
+            _current.Clear();
             return base.VisitMethodCall(node);
         }
 

@@ -120,16 +120,16 @@ namespace Polymod
         }
 
         /// <summary>
-        /// With a synclock, uses double-checked locking: an unlocked read, then a second check
-        /// under the lock so that two threads cannot both add the key. Without a synclock there is
-        /// no locking at all, and a concurrent Add of the same key throws.
+        /// With a synclock, the lookup and the Add both run under the lock, so that a read never
+        /// meets a concurrent Add and two threads cannot both add the key. Without a synclock there
+        /// is no locking at all, and a concurrent Add of the same key throws.
         /// </summary>
         public static Value GetOrCreate<Key,Value>(this IDictionary<Key,Value> dictionary, Key key, Func<Value> valueIfNotExist, object synclock)
         {
             Value value;
-            // This first read takes no lock, so it is only as safe as the dictionary's own
-            // concurrent-read behaviour.
-            if (!dictionary.TryGetValue(key, out value))
+            // Without a synclock this read takes no lock, so it is only as safe as the dictionary's
+            // own concurrent-read behaviour.
+            if (synclock != null || !dictionary.TryGetValue(key, out value))
             {
                 if (synclock != null)
                     lock (synclock)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -15,7 +16,7 @@ namespace Polymod
         private IModelTemplateBuilder _builder;
         private AssemblyBuilder _asmBuilder;
         private ModuleBuilder _moduleBuilder;
-        private readonly Dictionary<Type, IModelTemplate> _modelTemplates = new Dictionary<Type,IModelTemplate>();
+        private readonly ConcurrentDictionary<Type, IModelTemplate> _modelTemplates = new ConcurrentDictionary<Type,IModelTemplate>();
         private readonly object _syncLock = new object();
 
         public ModelFactory(IModelTemplateBuilder builder)
@@ -47,8 +48,8 @@ namespace Polymod
                 throw new ArgumentNullException("value");
 
             IModelTemplate template;
-            // This is an unlocked fast path. The second lookup under _syncLock makes sure each
-            // type's template is built only once.
+            // This is an unlocked fast path, safe on a concurrent dictionary. The second lookup
+            // under _syncLock makes sure each type's template is built only once.
             if (!_modelTemplates.TryGetValue(value.GetType(), out template))
             {
                 lock (_syncLock)

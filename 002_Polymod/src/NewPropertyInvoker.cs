@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace Polymod
@@ -57,15 +58,16 @@ namespace Polymod
                     {
                         if (!target.ModelState.TryGetValue(Constants.PropertyBag, out collection))
                         {
-                            collection = new Dictionary<string, object>();
+                            collection = new ConcurrentDictionary<string, object>();
                             target.ModelState[Constants.PropertyBag] = collection;
                         }
                     }
                 }
 
-                // The bag must be a Dictionary<string, object>; any other type stored under the
-                // PropertyBag key makes this cast throw.
-                var dictionary = (Dictionary<string, object>)collection;
+                // The bag must be a ConcurrentDictionary<string, object>, so that reads and sets
+                // from several threads are safe; any other type stored under the PropertyBag key
+                // makes this cast throw.
+                var dictionary = (ConcurrentDictionary<string, object>)collection;
                 {
                     object value;
                     if (!dictionary.TryGetValue(_name, out value))

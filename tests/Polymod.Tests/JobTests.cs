@@ -6,7 +6,9 @@ using Polymod.RulesEngine;
 using Polymod.TemplateBuilders;
 using Xunit;
 
-public class Address { public string City { get; set; } }
+public interface IPlace { }
+
+public class Address : IPlace { public string City { get; set; } public string Zip { get; set; } }
 
 public class Item { public string Name { get; set; } }
 
@@ -22,6 +24,8 @@ public class Person
     public HashSet<Item> Bag { get; set; }
     public List<int> Numbers { get; set; }
     public string[] Tags { get; set; }
+    public object Tag { get; set; }
+    public IPlace Home { get; set; }
 
     public static Person Create()
     {
@@ -30,7 +34,7 @@ public class Person
             Name = "Ann", Age = 30, Address = new Address { City = "Oslo" },
             Items = new List<Item> { new Item { Name = "a" }, new Item { Name = "b" } },
             Slots = new[] { new Item { Name = "s" } }, Bag = new HashSet<Item> { new Item { Name = "h" } },
-            Numbers = new List<int> { 1, 2 }, Tags = new[] { "t" }
+            Numbers = new List<int> { 1, 2 }, Tags = new[] { "t" }, Tag = 5, Home = new Address()
         };
     }
 }
@@ -94,6 +98,8 @@ public class JobTests
         Assert.Equal("BOB", properties["Upper"].GetValue(model));
         Assert.True(properties["Upper"].IsReadOnly);
         Assert.Same(person.Address, ((IModel)properties["Address"].GetValue(model)).GetValue());
+        Assert.Equal(5, properties["Tag"].GetValue(model));
+        Assert.Same(person.Home, ((IModel)properties["Home"].GetValue(model)).GetValue());
     }
 
     [Fact]
@@ -156,6 +162,7 @@ public class JobTests
     {
         var builder = new AffectedModelTemplateBuilder();
         builder.Affects(typeof(Person), "Name", new[] { "Age" });
+        builder.Affects(typeof(Address), "Zip", new[] { "City" });
         var person = Person.Create();
         var model = new ModelFactory(builder).GetModel(person);
         var names = Record(model);
@@ -167,7 +174,7 @@ public class JobTests
         items.Add(new Item());
         items[0].Set("Name", "x");
 
-        Assert.Equal(new[] { "Age", "Name", "Address.City", "Items", "Items" }, names);
+        Assert.Equal(new[] { "Age", "Name", "Address.Zip", "Address.City", "Items", "Items" }, names);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -17,7 +18,7 @@ namespace Polymod.TemplateBuilders
         /// Keyed by wrapped type; builders for several types share this map, and the template state
         /// hands out the registry stored here.
         /// </summary>
-        private readonly Dictionary<Type, InvokerRegistry> _invokers = new Dictionary<Type, InvokerRegistry>();
+        private readonly ConcurrentDictionary<Type, InvokerRegistry> _invokers = new ConcurrentDictionary<Type, InvokerRegistry>();
         private IModelFactory _modelFactory;
 
         protected IModelFactory ModelFactory
@@ -232,8 +233,9 @@ namespace Polymod.TemplateBuilders
         {
             var state = new Dictionary<string, object>();
 
-            // Throws KeyNotFoundException when nothing was ever registered for this type.
-            state.Add("InvokerRegistry", _invokers[parameters.ModelType]);
+            // A type with nothing registered gets an empty registry, kept so that later invokers
+            // reach its models.
+            state.Add("InvokerRegistry", _invokers.GetOrCreateNew(parameters.ModelType, _syncLock));
             state.Add("ModelFactory", parameters.ModelFactory);
 
             return state;
@@ -247,7 +249,8 @@ namespace Polymod.TemplateBuilders
             if (!_invokers.TryGetValue(modelType, out registry))
             { 
                 // Double-checked locking: the check is repeated inside the lock so two threads
-                // cannot each add a registry. The first lookup runs outside the lock.
+                // cannot each add a registry. The first lookup runs outside the lock, which a
+                // concurrent dictionary allows.
                 lock (_syncLock)
                 {
                     if (!_invokers.TryGetValue(modelType, out registry))
