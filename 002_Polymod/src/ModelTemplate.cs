@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
@@ -37,12 +36,11 @@ namespace Polymod
             IModel model = (IModel)Activator.CreateInstance(_modelType);
 
             // ICloneable values are cloned per model so that models do not share mutable state.
-            // Other values are shared by reference. The state is a concurrent dictionary, since
-            // entries such as the property bag are added lazily from any thread.
-            var ctx = new ConcurrentDictionary<string, object>(_state
+            // Other values are shared by reference.
+            var ctx = _state
                 .ToDictionary(
                     kp => kp.Key,
-                    kp => kp.Value is ICloneable ? ((ICloneable)kp.Value).Clone() : kp.Value));
+                    kp => kp.Value is ICloneable ? ((ICloneable)kp.Value).Clone() : kp.Value);
             // Per-call entries override template entries that have the same key.
             foreach (var kp in modelState)
                 ctx[kp.Key] = kp.Value;

@@ -44,25 +44,17 @@ namespace Polymod
         }
 
         /// <summary>
-        /// Double-checked creation: the bag is created under the model's Synclock, and each entry
-        /// under a lock on the bag itself, so concurrent first accesses share one bag and one
-        /// default.
+        /// The bag is looked up and created under the model's Synclock, since ModelState is a plain
+        /// dictionary, and each entry under a lock on the bag itself, so concurrent first accesses
+        /// share one bag and one default.
         /// </summary>
         private void EnsureProperty(IModel target)
         {
             {
-                object collection;
-                if (!target.ModelState.TryGetValue(Constants.PropertyBag, out collection))
-                {
-                    lock (target.Synclock)
-                    {
-                        if (!target.ModelState.TryGetValue(Constants.PropertyBag, out collection))
-                        {
-                            collection = new ConcurrentDictionary<string, object>();
-                            target.ModelState[Constants.PropertyBag] = collection;
-                        }
-                    }
-                }
+                object collection = target.ModelState.GetOrCreate(
+                    Constants.PropertyBag,
+                    () => new ConcurrentDictionary<string, object>(),
+                    target.Synclock);
 
                 // The bag must be a ConcurrentDictionary<string, object>, so that reads and sets
                 // from several threads are safe; any other type stored under the PropertyBag key
