@@ -113,15 +113,11 @@ namespace Polymod
             base.Add((IModel<T>)_factory.GetModel(new ParentModelInfo(this, "[]"), item));
         }
 
-        private void CheckBaseReentrancy()
-        {
-        }
-
         #region Protected Implementation
 
         protected override void ClearItems()
         {
-            CheckBaseReentrancy();
+            CheckReentrancy();
 
             // The wrapped value is changed first. If that throws, the observable list is left
             // unchanged and the two stay in step.
@@ -131,7 +127,7 @@ namespace Polymod
 
         protected override void InsertItem(int index, IModel<T> item)
         {
-            CheckBaseReentrancy();
+            CheckReentrancy();
 
             _insertItem(index, item.GetValue());
             base.InsertItem(index, item);
@@ -139,7 +135,7 @@ namespace Polymod
 
         protected override void RemoveItem(int index)
         {
-            CheckBaseReentrancy();
+            CheckReentrancy();
 
             _removeItem(index);
             base.RemoveItem(index);
@@ -147,7 +143,7 @@ namespace Polymod
 
         protected override void SetItem(int index, IModel<T> item)
         {
-            CheckBaseReentrancy();
+            CheckReentrancy();
 
             _setItem(index, item.GetValue());
             base.SetItem(index, item);
