@@ -67,8 +67,7 @@ namespace Polymod.TemplateBuilders
             // arguments.
             BuildConstructor(typeBuilder);
 
-            var modelType = typeBuilder.CreateType();
-            return modelType;
+            return typeBuilder.CreateType();
         }
 
         private IEnumerable<IInvoker> GetInvokers(Type modelType)
@@ -83,17 +82,17 @@ namespace Polymod.TemplateBuilders
 
         private Type BuildEnumerableModelType(ModelTemplateParameters parameters)
         {
-            // In order to look for enumerable, a type must be known for the element, enumerantType.
-            var modelType = parameters.ModelType.GetInterfaces().First(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+            // The element type is read from the IEnumerable<> interface that the type implements.
+            var enumerableType = parameters.ModelType.GetInterfaces().First(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IEnumerable<>));
 
             // For a type implementing IEnumerable<int>, elementType is int and the model type is
             // ObservableCollectionModel<int>.
-            var elementType = modelType.GetGenericArguments()[0];
-            var factoryType = typeof(ObservableCollectionModel<>).MakeGenericType(elementType);
+            var elementType = enumerableType.GetGenericArguments()[0];
+            var modelType = typeof(ObservableCollectionModel<>).MakeGenericType(elementType);
             // Only Count is registered here; the collection type is used directly instead of an
             // emitted subclass. The invoker is handed the wrapped collection, so Count is read there.
             SetInvoker(parameters.ModelType, "Count", ExpressionHelper.CreateInvoker(typeof(ICollection<>).MakeGenericType(elementType).GetProperty("Count")));
-            return factoryType;
+            return modelType;
         }
 
         private void BuildConstructor(TypeBuilder typeBuilder)
@@ -114,9 +113,8 @@ namespace Polymod.TemplateBuilders
         {
             // Call Get and Set
             var propBuilder = typeBuilder.DefineProperty(name, PropertyAttributes.None, returnType, null);
-            // FamANDAssem combined with Family gives the same bits as Family, so the accessors are
-            // protected.
-            var getSetAttr = MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.FamANDAssem | MethodAttributes.Family;
+            // The accessors are public, so reflection and data binding reach the typed properties.
+            var getSetAttr = MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Public;
 
             // Construct getter
             var getterBuilder = typeBuilder.DefineMethod("get_" + name, getSetAttr, returnType, Type.EmptyTypes);
@@ -209,7 +207,7 @@ namespace Polymod.TemplateBuilders
             {
                 _modelFactory = parameters.ModelFactory;
             }
-            else if ((object)_modelFactory != parameters.ModelFactory)
+            else if (_modelFactory != parameters.ModelFactory)
             {
                 throw new InvalidOperationException("Cannot use same template from multiple factories.");
             }
