@@ -32,8 +32,7 @@ namespace Polymod
             // Builds a SimpleInvoker closed over the declaring type and member type, so get and
             // set compile to typed delegates.
             Type genericInvokerType = typeof(SimpleInvoker<,>).MakeGenericType(t, r);
-            IInvoker invoker = (IInvoker)Activator.CreateInstance(genericInvokerType, name,isReadonly);
-            return invoker;
+            return (IInvoker)Activator.CreateInstance(genericInvokerType, name,isReadonly);
         }
 
         private class SimpleInvoker<T, R> : IInvoker

@@ -45,8 +45,7 @@ namespace Polymod
 
         public IInvoker Clone()
         {
-            FormulaInvoker formulaHandler = new FormulaInvoker(this._compiledFormula,this._name,this._returnType);
-            return formulaHandler;
+            return new FormulaInvoker(this._compiledFormula,this._name,this._returnType);
         }
 
         public bool IsReadonly

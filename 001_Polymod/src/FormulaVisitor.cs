@@ -53,10 +53,9 @@ namespace Polymod
             if (node == _parameter)
             {
                 var method = typeof(IModel).GetMethod("GetValue");
-                var voidCast = Expression.Call(_target, method);
+                var getValue = Expression.Call(_target, method);
                 // x.Prop turns into ((T)p0.GetValue()).Prop.
-                var castToModel = Expression.Convert(voidCast, node.Type);
-                return castToModel;
+                return Expression.Convert(getValue, node.Type);
             }
             return base.VisitParameter(node);
         }
@@ -70,14 +69,12 @@ namespace Polymod
                     // Evaluate becomes p0.Get(name), so the formula's value comes through its
                     // registered invoker.
                     var evaluateFormula = Expression.Call(_target, method, new Expression[] { Expression.Constant(formula.Name) });
-                    var castFormula = Expression.Convert(evaluateFormula, returnType);
-                    return castFormula;
+                    return Expression.Convert(evaluateFormula, returnType);
 
                 case FormulaConversionType.AsFunc:
                     // AsFunc inlines a compiled delegate as a constant; returnType must accept the
                     // delegate type or Constant throws.
-                    var inlineFormula = Expression.Constant(formula.Expression.Compile(), returnType);
-                    return inlineFormula;
+                    return Expression.Constant(formula.Expression.Compile(), returnType);
 
                 default:
                     throw new InvalidOperationException();

@@ -100,8 +100,7 @@ namespace Polymod
         public ModelInvoker Clone()
         {
              // The clone starts with an empty cache and reads again on first access.
-             var clone = new ModelInvoker(_innerInvoker.Clone(), _modelFactory);
-             return clone;
+             return new ModelInvoker(_innerInvoker.Clone(), _modelFactory);
         }
 
 	    public bool IsReadonly

@@ -65,8 +65,7 @@ namespace Polymod
             var accessor = Expression.PropertyOrField(parameter, columnName);
             var lambda = Expression.Lambda(accessor, parameter);
             var method = typeof(IValidationReport).GetMethod("GetErrorMessage").MakeGenericMethod(typeof(T), accessor.Type);
-            var message = method.Invoke(report, new object[] { GetValue(), lambda, errorResolver }) as string;
-            return message;
+            return method.Invoke(report, new object[] { GetValue(), lambda, errorResolver }) as string;
         }
 
         protected override void OnPropertyChanged(string property)

@@ -42,13 +42,11 @@ namespace Polymod
             // delegates avoid boxing on the typed path.
             Type invokerType = typeof(SimpleInvoker<,>).MakeGenericType(t, r);
 
-            IInvoker invoker
-                = (IInvoker)Activator.CreateInstance(
+            return
+                (IInvoker)Activator.CreateInstance(
                     invokerType,
                     name,
                     isReadonly);
-
-            return invoker;
         }
 
         /// <summary>

@@ -44,8 +44,7 @@ namespace Polymod
         /// </summary>
         public IInvoker Clone()
         {
-            FormulaInvoker invoker = new FormulaInvoker(this._compiledFormula, this._name, this._returnType);
-            return invoker;
+            return new FormulaInvoker(this._compiledFormula, this._name, this._returnType);
         }
 
         public bool IsReadonly
