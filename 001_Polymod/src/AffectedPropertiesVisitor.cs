@@ -44,12 +44,12 @@ namespace Polymod
         protected override Expression VisitMethodCall(MethodCallExpression node)
         {
             IFormula formula;
-            FormulaConversionType conType;
+            FormulaConversionType conversionType;
             // A nested formula call counts as one named dependency and is not descended into.
-            if (FormulaVisitor.IsFormula(node,out formula,out conType))
+            if (FormulaVisitor.IsFormula(node,out formula,out conversionType))
             {
                 // Evaluate reads the formula on the model itself, so its path starts afresh.
-                String path = conType == FormulaConversionType.Evaluate ? "" : _current.ToString();
+                String path = conversionType == FormulaConversionType.Evaluate ? "" : _current.ToString();
                 if (!string.IsNullOrEmpty(path))
                 {
                     path += ".";

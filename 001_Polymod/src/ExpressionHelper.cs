@@ -91,12 +91,12 @@ namespace Polymod
                     {
                         if (_setter == null)
                         {
-                            var t = Expression.Parameter(typeof(T), "p");
-                            var v = Expression.Parameter(typeof(R), "v");
-                            var f = Expression.PropertyOrField(t, this._name);
-                            var b = Expression.Assign(f, v);
-                            var l = Expression.Lambda<Action<T, R>>(b, t, v);
-                            _setter = l.Compile();
+                            var parameter = Expression.Parameter(typeof(T), "p");
+                            var valueParameter = Expression.Parameter(typeof(R), "v");
+                            var member = Expression.PropertyOrField(parameter, this._name);
+                            var body = Expression.Assign(member, valueParameter);
+                            var lambda = Expression.Lambda<Action<T, R>>(body, parameter, valueParameter);
+                            _setter = lambda.Compile();
                         }
                     }
                 }
@@ -138,10 +138,10 @@ namespace Polymod
             public IInvoker Clone()
             {
                 // Copies the already compiled delegates, so a clone does not compile them again.
-                SimpleInvoker<T, R> inv = new SimpleInvoker<T, R>(this._name, _isReadonly);
-                inv._getter = this._getter;
-                inv._setter = this._setter;
-                return inv;
+                SimpleInvoker<T, R> copy = new SimpleInvoker<T, R>(this._name, _isReadonly);
+                copy._getter = this._getter;
+                copy._setter = this._setter;
+                return copy;
             }
         }
     }

@@ -73,13 +73,13 @@ namespace Polymod
                         {
                             throw new InvalidOperationException(String.Format("Cannot create model for type {0}. Is is not a valid model candidate.",value.GetType()));
                         }
-                        var ctx = new ModelTemplateParameters()
+                        var parameters = new ModelTemplateParameters()
                         {
                             ModelType = value.GetType(),
                             ModuleBuilder = _moduleBuilder,
                             ModelFactory = this
                         };
-                        template = TemplateBuilder.BuildTemplate(ctx);
+                        template = TemplateBuilder.BuildTemplate(parameters);
                         _modelTemplates[value.GetType()] = template;
 
                     }

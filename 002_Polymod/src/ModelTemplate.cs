@@ -37,15 +37,15 @@ namespace Polymod
 
             // ICloneable values are cloned per model so that models do not share mutable state.
             // Other values are shared by reference.
-            var ctx = _state
+            var state = _state
                 .ToDictionary(
                     kp => kp.Key,
                     kp => kp.Value is ICloneable ? ((ICloneable)kp.Value).Clone() : kp.Value);
             // Per-call entries override template entries that have the same key.
             foreach (var kp in modelState)
-                ctx[kp.Key] = kp.Value;
+                state[kp.Key] = kp.Value;
              
-            model.Initialize(value, ctx);
+            model.Initialize(value, state);
             return model;
         }
     }
