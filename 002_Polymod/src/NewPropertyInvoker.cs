@@ -50,28 +50,24 @@ namespace Polymod
         /// </summary>
         private void EnsureProperty(IModel target)
         {
-            {
-                object collection = target.ModelState.GetOrCreate(
-                    Constants.PropertyBag,
-                    () => new ConcurrentDictionary<string, object>(),
-                    target.Synclock);
+            object collection = target.ModelState.GetOrCreate(
+                Constants.PropertyBag,
+                () => new ConcurrentDictionary<string, object>(),
+                target.Synclock);
 
-                // The bag must be a ConcurrentDictionary<string, object>, so that reads and sets
-                // from several threads are safe; any other type stored under the PropertyBag key
-                // makes this cast throw.
-                var dictionary = (ConcurrentDictionary<string, object>)collection;
+            // The bag must be a ConcurrentDictionary<string, object>, so that reads and sets
+            // from several threads are safe; any other type stored under the PropertyBag key
+            // makes this cast throw.
+            var dictionary = (ConcurrentDictionary<string, object>)collection;
+            object value;
+            if (!dictionary.TryGetValue(_name, out value))
+            {
+                lock (collection)
                 {
-                    object value;
                     if (!dictionary.TryGetValue(_name, out value))
                     {
-                        lock (collection)
-                        {
-                            if (!dictionary.TryGetValue(_name, out value))
-                            {
-                                value = GetDefault(_returnType);
-                                dictionary[_name] = value;
-                            }
-                        }
+                        value = GetDefault(_returnType);
+                        dictionary[_name] = value;
                     }
                 }
             }
