@@ -23,11 +23,11 @@ namespace Polymod
                 throw new System.ArgumentNullException("value");
             
             // The key is "InvokerRegistry", though the error message calls it 'Invokers'.
-            _registry = state["InvokerRegistry"] as InvokerRegistry;
+            _registry = state[Constants.InvokerRegistry] as InvokerRegistry;
             if (_registry == null)
                 throw new System.InvalidOperationException("state does not contain 'Invokers'");
 
-            _factory = state["ModelFactory"] as IModelFactory;
+            _factory = state[Constants.ModelFactory] as IModelFactory;
             if (_factory == null)
                 throw new System.InvalidOperationException("state does not contain 'ModelFactory'");
 

@@ -88,7 +88,7 @@ namespace Polymod
             // Per-model state is built for every call; "ParentModelInfo" may be null for a
             // top-level model.
             Dictionary<String, Object> modelState = new Dictionary<string, object>();
-            modelState["ParentModelInfo"] = parent;
+            modelState[Constants.ParentModelInfo] = parent;
             return template.CreateModel(value, modelState);
         }
         /// <summary>

@@ -29,8 +29,8 @@ namespace Polymod
 
             // A direct cast: state without this key throws, while ParentModelInfo below is
             // optional.
-            _notifications = (IDictionary<string, string[]>) state["AffectedPropertyRegistry"];
-            _parent = state["ParentModelInfo"] as IParentModelInfo;
+            _notifications = (IDictionary<string, string[]>) state[Constants.AffectedPropertyRegistry];
+            _parent = state[Constants.ParentModelInfo] as IParentModelInfo;
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;

@@ -97,9 +97,9 @@ namespace Polymod
                 };
             }
             // These keys must be present in the state or the indexer throws KeyNotFoundException.
-            this._registry = (InvokerRegistry)state["InvokerRegistry"];
-            this._factory = (IModelFactory)state["ModelFactory"];
-            this._parent = (IParentModelInfo)state["ParentModelInfo"];
+            this._registry = (InvokerRegistry)state[Constants.InvokerRegistry];
+            this._factory = (IModelFactory)state[Constants.ModelFactory];
+            this._parent = (IParentModelInfo)state[Constants.ParentModelInfo];
             // The wrapped items are added to Items directly, skipping InsertItem, so they are not
             // written back into the original and no change is raised.
             foreach (T t in (IEnumerable<T>)value)

@@ -20,7 +20,7 @@ namespace Polymod
         public override void Initialize(object value, IDictionary<string, object> state)
         {
             base.Initialize(value, state);
-            _engine = (Engine)state["RulesEngine"];
+            _engine = (Engine)state[Constants.RulesEngine];
         }
 
         public string Error

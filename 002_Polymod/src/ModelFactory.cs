@@ -79,7 +79,7 @@ namespace Polymod
             return template.CreateModel(
                 value,
                 new Dictionary<string, object>() { 
-                    { "ParentModelInfo", parent}
+                    { Constants.ParentModelInfo, parent}
                 }
             );
         }

@@ -78,9 +78,9 @@ namespace Polymod
 
             // These three entries must be present in modelState, or an indexer lookup throws
             // KeyNotFoundException.
-            _registry = (InvokerRegistry)modelState["InvokerRegistry"];
-            _factory = (IModelFactory)modelState["ModelFactory"];
-            _parent = (IParentModelInfo)modelState["ParentModelInfo"];
+            _registry = (InvokerRegistry)modelState[Constants.InvokerRegistry];
+            _factory = (IModelFactory)modelState[Constants.ModelFactory];
+            _parent = (IParentModelInfo)modelState[Constants.ParentModelInfo];
 
             _modelState
                 = new Dictionary<string, object>(modelState);

@@ -21,7 +21,7 @@ namespace Polymod.TemplateBuilders
         {
             IDictionary<string, object> state = base.CreateModelTemplateState(parameters);
             // Copied into arrays, so later Affects calls do not change templates already built.
-            state.Add("AffectedPropertyRegistry", _affectedProperties.GetOrNew(parameters.ModelType).ToDictionary(
+            state.Add(Constants.AffectedPropertyRegistry, _affectedProperties.GetOrNew(parameters.ModelType).ToDictionary(
                                                       kp => kp.Key,
                                                       kp => kp.Value.ToArray()));
             return state;

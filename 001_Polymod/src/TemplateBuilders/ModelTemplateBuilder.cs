@@ -233,8 +233,8 @@ namespace Polymod.TemplateBuilders
 
             // A type with nothing registered gets an empty registry, kept so that later invokers
             // reach its models.
-            state.Add("InvokerRegistry", _invokers.GetOrCreateNew(parameters.ModelType, _syncLock));
-            state.Add("ModelFactory", parameters.ModelFactory);
+            state.Add(Constants.InvokerRegistry, _invokers.GetOrCreateNew(parameters.ModelType, _syncLock));
+            state.Add(Constants.ModelFactory, parameters.ModelFactory);
 
             return state;
         }

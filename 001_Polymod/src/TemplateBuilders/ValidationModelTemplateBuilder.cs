@@ -23,7 +23,7 @@ namespace Polymod.TemplateBuilders
             IDictionary<string, object> state = base.CreateModelTemplateState(parameters);
             // The engine goes into every template from this builder, so all its models share one
             // engine.
-            state.Add("RulesEngine", _rulesEngine);
+            state.Add(Constants.RulesEngine, _rulesEngine);
             return state;
         }
 
