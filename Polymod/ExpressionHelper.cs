@@ -76,11 +76,11 @@ namespace Polymod
                     {
                         if (_getter == null)
                         {
-                            ParameterExpression target_ = Expression.Parameter(typeof(T), "p");
+                            ParameterExpression parameter = Expression.Parameter(typeof(T), "p");
                             // PropertyOrField resolves the member by name on T. A property is
                             // found before a field of the same name.
-                            var expBody = Expression.PropertyOrField(target_, _name);
-                            Expression<Func<T, R>> expLambda = Expression.Lambda<Func<T, R>>(expBody, target_);
+                            var expBody = Expression.PropertyOrField(parameter, _name);
+                            Expression<Func<T, R>> expLambda = Expression.Lambda<Func<T, R>>(expBody, parameter);
                             _getter = expLambda.Compile();
                         }
                     }
@@ -102,11 +102,11 @@ namespace Polymod
                     {
                         if (_setter == null)
                         {
-                            ParameterExpression target_ = Expression.Parameter(typeof(T), "p");
-                            ParameterExpression value_ = Expression.Parameter(typeof(R), "v");
-                            var exp = Expression.PropertyOrField(target_, _name);
-                            var expBody = Expression.Assign(exp, value_);
-                            Expression<Action<T, R>> expLambda = Expression.Lambda<Action<T, R>>(expBody, target_, value_);
+                            ParameterExpression parameter = Expression.Parameter(typeof(T), "p");
+                            ParameterExpression valueParameter = Expression.Parameter(typeof(R), "v");
+                            var exp = Expression.PropertyOrField(parameter, _name);
+                            var expBody = Expression.Assign(exp, valueParameter);
+                            Expression<Action<T, R>> expLambda = Expression.Lambda<Action<T, R>>(expBody, parameter, valueParameter);
                             _setter = expLambda.Compile();
                         }
                     }
