@@ -45,8 +45,8 @@ namespace Polymod
 
         /// <summary>
         /// The bag is looked up and created under the model's Synclock, since ModelState is a plain
-        /// dictionary, and each entry under a lock on the bag itself, so concurrent first accesses
-        /// share one bag and one default.
+        /// dictionary, and each entry is added through the bag's own GetOrAdd, so concurrent first
+        /// accesses share one bag and one default.
         /// </summary>
         private void EnsureProperty(IModel target)
         {
@@ -59,18 +59,7 @@ namespace Polymod
             // from several threads are safe; any other type stored under the PropertyBag key
             // makes this cast throw.
             var dictionary = (ConcurrentDictionary<string, object>)collection;
-            object value;
-            if (!dictionary.TryGetValue(_name, out value))
-            {
-                lock (collection)
-                {
-                    if (!dictionary.TryGetValue(_name, out value))
-                    {
-                        value = GetDefault(_returnType);
-                        dictionary[_name] = value;
-                    }
-                }
-            }
+            dictionary.GetOrAdd(_name, name => GetDefault(_returnType));
         }
 
         /// <summary>
