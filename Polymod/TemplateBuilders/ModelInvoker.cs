@@ -21,7 +21,7 @@ namespace Polymod.TemplateBuilders
         /// Starts true so the first read goes to the inner invoker; only SetValue through this
         /// invoker sets it back to true.
         /// </summary>
-        private volatile bool _needsRead = true;
+        private bool _needsRead = true;
         private readonly object _syncLock = new object();
 
         public ModelInvoker(IInvoker innerInvoker, IModelFactory modelFactory)
